@@ -118,6 +118,8 @@ public class TaskModel: ITaskList, IDisposable {
     TasksChanged += new EventHandler(ResetAlert);
 
     Icon.Model = this;
+    // Arms the alert timer for the tasks already in the folder.
+    ResetAlert();
   }
 
   public TaskModel(string filename) {
@@ -345,7 +347,10 @@ public class TaskModel: ITaskList, IDisposable {
   // the future.  
   // If no such task exists, <timer> is cancelled.
   // Also update the tray icon to color code the alert state of the program.
+  // Calls from several threads (two file events for one save) take turns, so no timer is left
+  // running undisposed.
   //
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
   public void ResetAlert() {
     // Only pool mode keeps alerts. The old timer is disposed before a new one is made, so at most
     // one is pending.
