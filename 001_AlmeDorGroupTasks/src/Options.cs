@@ -136,9 +136,10 @@ namespace AlmeDor.GroupTasks
             string file = System.IO.Path.Combine(path, "alert.wav");
             if (File.Exists(file))
                 return file;
-            file = System.IO.Path.Combine(Environment.CurrentDirectory, "alert.wav");
+            file = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "alert.wav");
             if (File.Exists(file))
                 return file;
+            if (Environment.GetFolderPath(Environment.SpecialFolder.System) == "") return null;
             DirectoryInfo d = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.System));
             d = d.Parent;
             file = System.IO.Path.Combine(d.FullName, "Media");
@@ -204,7 +205,7 @@ namespace AlmeDor.GroupTasks
         public static RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
 
         [NonSerialized]
-        private string Key = "RSA_KEY_XML_PLACEHOLDER";
+        private string Key = "<RSAKeyValue><Modulus>0VqikRfQLdstcEZGQaCQqAFFchVPqMsCjTXFs4au0J87AAvvv0RmUr0PKoWI9ZwSzevckJqIwZCpdMSxgnmbS7rHmMO83n8KrrHx5s7llYXlrGmTxtt4/3OXQjcY2/Ko6/Oy9EaK6CRwUiBUk68ZyEdfuF9121d00xpDn/izcQU=</Modulus><Exponent>AQAB</Exponent><P>5/PGsd6+xQ0YVRASF2x6dJivNI+5zu9T2EL7YSou3cCxjZm/GoUBnycSjDqs536Q42ZDncE4WeL06oQHpeMxzQ==</P><Q>5w8U9gP/SCx6/QWs8OxNjgoGFGozFJLjZ806rZPhL3kqtOO++c8lWYk8Qsiv9QFv1K8KNuRk9w2tyWElvM3kGQ==</Q><DP>pSjOnU521gaqAb+ssiMa2rTxZGLGslN1hzLCngAUWO/hPWtxSOfWLMX8jf8lqLxVXKYvlT/E6TQSon4amAM7LQ==</DP><DQ>p70aMXM7a1DnRDJPl2Nk9f2u5jkmtgPg1OV3eLWHX6ht6X4AkWfhLHvlZHI+0vXlEpi0KJ9r8LJcfHprJAKwWQ==</DQ><InverseQ>Rg2fgAk8UGtcxv2HAzagbo0L7oIGaTst2U2Zgx/YTJGqjAwyAKqHZk46KEuvoJyl8geD2PstLOpYf1L8Q4/xBw==</InverseQ><D>M+P3L2drnjIZTR7eAx49PKc0A1bs67WF6GJPonPbmLIe+Z/7yLi3dAKQY8W9cMNCle/EN8NV6kRk/CBUrzZdGzFpDkZ9BlWvss1L0EASXk4OpxpZiAFCFdVPv9+wwaEYqhcOXUGM+MxTR388Vg5VN3V4yHenrfgHg8eb2WL9KoE=</D></RSAKeyValue>";
         /// <summary>
         /// list of already loaded plugins, taken to prevent multiple execution of main
         /// when you switch options pages back and forth
@@ -292,7 +293,7 @@ namespace AlmeDor.GroupTasks
             catch
             {
                 if (model != null)
-                    model.Error(Resources.OptSaveErr);
+                    model.Error(Resources.OptSaveErr.Replace("##dir", System.IO.Path.GetDirectoryName(fname)));
             }
         }
     }

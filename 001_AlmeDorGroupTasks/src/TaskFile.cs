@@ -445,7 +445,7 @@ namespace AlmeDor.GroupTasks
                 }
                 if (retry == SaveRetries)
                 {
-                    Model.Error(Resources.TasksSaveErr);
+                    Model.Error(Resources.TasksSaveErr.Replace("##dir", Path.GetDirectoryName(filename)));
                 }
             }
         }

@@ -412,7 +412,7 @@ public class TaskModel: ITaskList, IDisposable {
     // ShowBalloonTip rejects empty text, so an empty description becomes a single space. The
     // balloon asks for a 24-hour timeout.
     if (txt == "") txt = " ";
-    Icon.Icon.ShowBalloonTip(86400000, Resources.TaskDueTitle, txt, ToolTipIcon.Warning);
+    Icon.Icon.ShowBalloonTip(86400000, Resources.TaskDueTitle.Replace("#time", t.Time.ToShortTimeString()), txt, ToolTipIcon.Warning);
 
     // Rearms for the following task before playing the sound and raising Alert, with the due task
     // as sender.

@@ -57,7 +57,7 @@ namespace AlmeDor.GroupTasks.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to You have used #0 of 15 days of this trial version..
+        ///   Looks up a localized string similar to You have used #0 of #1 days of this trial version..
         /// </summary>
         internal static string AboutFormRegDays {
             get {
@@ -94,7 +94,7 @@ namespace AlmeDor.GroupTasks.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Task.
+        ///   Looks up a localized string similar to Daily task.
         /// </summary>
         internal static string DailyTaskName {
             get {
@@ -398,7 +398,7 @@ namespace AlmeDor.GroupTasks.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Task.
+        ///   Looks up a localized string similar to Monthly task.
         /// </summary>
         internal static string MonthlyTaskName {
             get {
@@ -731,7 +731,7 @@ namespace AlmeDor.GroupTasks.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Task.
+        ///   Looks up a localized string similar to Weekly task.
         /// </summary>
         internal static string WeeklyTaskName {
             get {
