@@ -446,7 +446,10 @@ public class TaskModel: ITaskList, IDisposable {
         System.IO.File.Delete(filename);
       var t = new TaskFile(this, filename);
       t.Reset();
-      t.AddRange(tasks);
+      // Copies that keep their keys go to the file, so the model's tasks keep their container.
+      var copies = new List<Task>();
+      foreach (Task task in tasks) { Task c = task.Clone(); c.Key = task.Key; copies.Add(c); }
+      t.AddRange(copies);
       t.Flush();
     }
   }
