@@ -172,9 +172,13 @@ namespace AlmeDor.GroupTasks
 
         private void password_Click(object sender, EventArgs e)
         {
-            SetPasswordForm form = new SetPasswordForm(model.Options);
-            form.Show();
-
+            // The group password is asked first; with none set, the empty entry logs in.
+            new LoginForm(model).Dispose();
+            if (LoginForm.loggedIn)
+            {
+                SetPasswordForm form = new SetPasswordForm(model.Options);
+                form.Show();
+            }
         }
     }
 }
