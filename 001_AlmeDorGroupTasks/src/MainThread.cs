@@ -150,8 +150,9 @@ namespace AlmeDor.GroupTasks {
     }
 
     private void helpClick(object sender, EventArgs e) {
-      // The help window is shown with the options form as its parent.
-      Help.ShowHelp(optForm, Resources.HelpFile);
+      // The help window is shown with the options form as its parent; the file lies beside the
+      // program.
+      Help.ShowHelp(optForm, System.IO.Path.Combine(Application.StartupPath, Resources.HelpFile));
     }
 
     private void optionsClick(object sender, EventArgs e) {
