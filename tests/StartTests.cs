@@ -29,12 +29,18 @@ namespace AlmeDor.GroupTasks.Tests {
     }
 
     [Fact]
-    public void TrayStartBuildsTheMenuWithTasksEnabled() {
+    public void TrayStartBuildsTheMenuWithTasksOnlyInsideTheTrial() {
       MainThread main = new MainThread(new string[0]);
       Assert.False(main.file);
       Assert.Equal(new[] { Resources.Tasks, Resources.Help, Resources.About, "-", Resources.Options,
         Resources.Quit }, MenuTexts(main));
-      Assert.True(Support.Field<MenuItem>(main, "tasksItem").Enabled);
+      Assert.Equal(Registration.DaysLeft() > 0, Support.Field<MenuItem>(main, "tasksItem").Enabled);
+      main.Dispose();
+      // An expired trial disables the Tasks item.
+      Registration.MaxDays = 0;
+      main = new MainThread(new string[0]);
+      Assert.False(Support.Field<MenuItem>(main, "tasksItem").Enabled);
+      Registration.MaxDays = 61;
       main.Dispose();
     }
 
