@@ -154,7 +154,7 @@ namespace SourceGrid2 {
     /// <summary>
     /// What ending an in-place edit with Enter does: converts the text through the cell's data
     /// model, sets Value and calls OnEditEnded. Returns false, leaving the value as it was, when the
-    /// cell is read-only, the text does not convert or OnEditEnded sets Cancel.
+    /// cell is read-only or the text does not convert.
     /// </summary>
     public bool EditCell(int row, int col, string text) {
       Cells.Real.Cell cell = this[row, col] as Cells.Real.Cell;
@@ -162,14 +162,8 @@ namespace SourceGrid2 {
       if(cell == null || cell.DataModel == null || !cell.DataModel.TryStringToValue(text, out value)) {
         return false;
       }
-      object old = cell.Value;
       cell.Value = value;
-      PositionCancelEventArgs e = new PositionCancelEventArgs(new Position(row, col), cell);
-      cell.OnEditEnded(e);
-      if(e.Cancel) {
-        cell.Value = old;
-        return false;
-      }
+      cell.OnEditEnded(new PositionCancelEventArgs(new Position(row, col), cell));
       // OnEditEnded may have rebuilt the grid, so the row is sized only if the cell is still there.
       if(row < RowsCount && col < ColumnsCount && cells[row][col] == cell &&
         Rows[row].AutoSizeMode == AutoSizeMode.EnableAutoSize) {

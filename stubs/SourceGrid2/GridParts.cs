@@ -98,12 +98,10 @@ namespace SourceGrid2 {
     public CellBase Cell { get; private set; }
   }
 
-  // A handler that sets Cancel after an edit makes the grid put the old value back.
+  // Handed to a cell when an edit of it has ended.
   public class PositionCancelEventArgs: PositionEventArgs {
     public PositionCancelEventArgs(Position position, CellBase cell)
       : base(position, cell) {
     }
-
-    public bool Cancel { get; set; }
   }
 }
