@@ -6,7 +6,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using AlmeDor.GroupTasks.Properties;
 using Xunit;
 
@@ -26,6 +28,18 @@ namespace AlmeDor.GroupTasks.Tests {
       finally {
         Thread.CurrentThread.CurrentCulture = culture;
       }
+    }
+
+    // Waits up to milliseconds for done while running the calls posted to this thread, the thread
+    // that made the tray icons.
+    static bool Pump(WaitHandle done, int milliseconds) {
+      for(int waited = 0; waited < milliseconds; waited += 100) {
+        Application.DoEvents();
+        if(done.WaitOne(100)) {
+          return true;
+        }
+      }
+      return false;
     }
 
     static T At<T>(T task, DateTime time) where T: Task {
@@ -176,11 +190,13 @@ namespace AlmeDor.GroupTasks.Tests {
       TaskModel later = Support.TrayModel(folder);
       ManualResetEvent laterAlerted = new ManualResetEvent(false);
       later.Alert += (sender, e) => laterAlerted.Set();
-      Assert.True(alerted.WaitOne(20000));
+      Assert.True(Pump(alerted, 20000));
       Assert.Equal("Due soon", due.Description);
-      Assert.True(laterAlerted.WaitOne(5000));
-      Thread.Sleep(500);
+      Assert.True(Pump(laterAlerted, 5000));
+      Pump(new ManualResetEvent(false), 500);
       Assert.Equal(1, alerts);
+      // The balloon shows the description.
+      Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.Visible && f.Text == "Due soon");
       model.Dispose();
       later.Dispose();
     }

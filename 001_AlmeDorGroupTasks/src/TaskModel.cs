@@ -5,7 +5,7 @@
  * TaskIsDue, AllIsDone and NewestDueTaskDesc. ResetAlert refreshes that icon and arms a one-shot
  * thread-pool timer for the next future task the current user may see. Alarm then shows a balloon,
  * may play a sound, raises Alert and rearms the timer. TasksChanged and NotifyChange both lead
- * back to ResetAlert.
+ * back to ResetAlert. The balloon, icon and tooltip are set on the thread that made the icon.
  */
 using System;
 using System.Windows.Forms;
@@ -41,6 +41,12 @@ public class TaskModel: ITaskList, IDisposable {
     /// </summary>
     Dictionary<bool, Dictionary<bool, Icon>> Icons;
 
+    /// <summary>
+    /// Made on the thread that makes the icon; calls from timer and file-watcher threads are
+    /// posted through it to that thread.
+    /// </summary>
+    Control invoker;
+
     public NotifyIcon() {
       Icons = new Dictionary<bool, Dictionary<bool, Icon>>();
       Icons[true] = new Dictionary<bool, Icon>();
@@ -53,6 +59,8 @@ public class TaskModel: ITaskList, IDisposable {
       Icon = new System.Windows.Forms.NotifyIcon();
       Icon.Text = Resources.TrayText;
       Icon.Icon = Icons[false][false];
+      invoker = new Control();
+      invoker.CreateControl();
     }
 
     /// <summary>
@@ -81,6 +89,10 @@ public class TaskModel: ITaskList, IDisposable {
     /// description becomes 63.
     /// </summary>
     public void Reset() {
+      if (invoker.InvokeRequired) {
+        invoker.BeginInvoke(new MethodInvoker(Reset));
+        return;
+      }
       Visible = true;
       if (model != null && Icon != null) {
         Icon.Icon = Icons[model.TaskIsDue][model.AllIsDone];
@@ -89,6 +101,16 @@ public class TaskModel: ITaskList, IDisposable {
           txt = txt.Substring(0, 60) + "...";
         Icon.Text = txt;
       }
+    }
+
+    /// <summary>
+    /// Shows the balloon on the thread that made the icon; nothing after Dispose.
+    /// </summary>
+    public void ShowBalloonTip(int timeout, string title, string text, ToolTipIcon icon) {
+      if (invoker.InvokeRequired)
+        invoker.BeginInvoke(new MethodInvoker(() => ShowBalloonTip(timeout, title, text, icon)));
+      else if (Icon != null)
+        Icon.ShowBalloonTip(timeout, title, text, icon);
     }
   }
 
@@ -336,7 +358,8 @@ public class TaskModel: ITaskList, IDisposable {
   ITaskList tasks;
 
   /// <summary>
-  /// A System.Threading.Timer, so Alarm and ContinueWaiting run on a thread-pool thread.
+  /// A System.Threading.Timer, so Alarm and ContinueWaiting run on a thread-pool thread; the
+  /// balloon and the icon are posted to the icon's thread.
   /// </summary>
   Timer timer;
 
@@ -412,7 +435,7 @@ public class TaskModel: ITaskList, IDisposable {
     // ShowBalloonTip rejects empty text, so an empty description becomes a single space. The
     // balloon asks for a 24-hour timeout.
     if (txt == "") txt = " ";
-    Icon.Icon.ShowBalloonTip(86400000, Resources.TaskDueTitle.Replace("#time", t.Time.ToShortTimeString()), txt, ToolTipIcon.Warning);
+    Icon.ShowBalloonTip(86400000, Resources.TaskDueTitle.Replace("#time", t.Time.ToShortTimeString()), txt, ToolTipIcon.Warning);
 
     // Rearms for the following task before playing the sound and raising Alert, with the due task
     // as sender.
