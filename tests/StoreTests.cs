@@ -38,11 +38,9 @@ namespace AlmeDor.GroupTasks.Tests {
       return string.Join(" ", texts);
     }
 
-    // Waits up to 60 s for the model to show the texts. Each file event holds a thread-pool thread
-    // for about 1.9 s (the reload's pause and the alert reset's), and the pool adds threads slowly,
-    // so on a busy machine another model's change may take well over 15 s to arrive.
+    // Waits up to 15 s for the model to show the texts.
     static string WaitFor(TaskModel model, string texts) {
-      for(int i = 0; i < 600 && Texts(model) != texts; i++) {
+      for(int i = 0; i < 150 && Texts(model) != texts; i++) {
         Thread.Sleep(100);
       }
       return Texts(model);
@@ -83,6 +81,8 @@ namespace AlmeDor.GroupTasks.Tests {
       NewTask(first, day.AddHours(11), "c");
       Assert.Equal("a+ c", WaitFor(second, "a+ c"));
       second.View(ViewMode.All).Find(t => t.Description == "c").Remove();
+      // A reload of the file before the flush keeps the removal to be saved.
+      ((TaskPool)second.Tasks).Refresh();
       second.Flush();
       Assert.Equal("a+", WaitFor(first, "a+"));
       first.Dispose();

@@ -18,8 +18,14 @@ namespace AlmeDor.GroupTasks.Tests {
     static Thread closer;
     static readonly List<string> texts = new List<string>();
 
-    // Starts the dialog closer once and forgets the texts seen so far.
+    // Waits until the file events that earlier tests left queued on the thread pool have started,
+    // since each holds a pool thread for about 1.9 s (the reload's pause and the alert reset's) and
+    // the pool adds threads slowly, so a test's own events would wait behind them. Then it starts
+    // the dialog closer once and forgets the texts seen so far.
     public static void Init() {
+      ManualResetEvent started = new ManualResetEvent(false);
+      ThreadPool.QueueUserWorkItem(state => started.Set());
+      started.WaitOne(60000);
       lock(texts) {
         texts.Clear();
         if(closer == null) {

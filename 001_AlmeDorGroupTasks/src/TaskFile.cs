@@ -353,15 +353,21 @@ namespace AlmeDor.GroupTasks
             f.Zip = true;
             TaskList list = (TaskList)f.Deserialize();
             list.Container = this;
-            if (!loaded)
+            // Under the list's lock, so that a change made meanwhile waits for the merge; a change
+            // not yet saved stays dirty, so that the next Flush saves it.
+            lock (tasks)
             {
-                tasks = list;
-                tasks.Format();
+                bool dirty = loaded && Dirty;
+                if (!loaded)
+                {
+                    tasks = list;
+                    tasks.Format();
+                }
+                else
+                    tasks.Combine(list);
+                loaded = true;
+                Dirty = dirty;
             }
-            else
-                tasks.Combine(list);
-            loaded = true;
-            Dirty = false;
         }
 
         private void LoadBody(string filename)
