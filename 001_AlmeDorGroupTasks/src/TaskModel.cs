@@ -5,7 +5,7 @@
  * TaskIsDue, AllIsDone and NewestDueTaskDesc. ResetAlert refreshes that icon and arms a one-shot
  * thread-pool timer for the next future task the current user may see. Alarm then shows a balloon,
  * may play a sound, raises Alert and rearms the timer. TasksChanged and NotifyChange both lead
- * back to ResetAlert. The balloon, icon and tooltip are set on the thread that made the icon.
+ * back to ResetAlert. The balloons, icon and tooltip are set on the thread that made the icon.
  */
 using System;
 using System.Windows.Forms;
@@ -211,10 +211,11 @@ public class TaskModel: ITaskList, IDisposable {
 
  // Flaw: do not know the result of clicking, also long time out sometimes.
   public virtual void Message(string txt, string caption, ToolTipIcon icon) {
-    // The balloon asks for a 300000 ms timeout. The message-box fallback blocks the caller until
-    // it is dismissed.
+    // The balloon asks for a 300000 ms timeout and shows on the icon's thread, also for an error
+    // found on a file-watcher thread. The message-box fallback blocks the caller until it is
+    // dismissed.
     if (Icon != null && Icon.Visible)
-      Icon.Icon.ShowBalloonTip(300000, caption, txt, icon);
+      Icon.ShowBalloonTip(300000, caption, txt, icon);
     else
       System.Windows.Forms.MessageBox.Show(txt, caption);
   }
