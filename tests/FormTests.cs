@@ -79,7 +79,10 @@ namespace AlmeDor.GroupTasks.Tests {
       Assert.DoesNotContain("secret", Encoding.UTF8.GetString(data));
       // A new process starts with a key of its own until Options loads the fixed one.
       Options.RSA = new RSACryptoServiceProvider();
+      Clipboard.SetText("clipboard");
       Assert.Equal("secret", ReadPassword());
+      // Making the settings leaves the clipboard alone.
+      Assert.Equal("clipboard", Clipboard.GetText());
     }
 
     [Fact]

@@ -76,6 +76,8 @@ namespace AlmeDor.GroupTasks.Tests {
       Assert.Contains(Resources.OpenFileError.Replace("#file", Path.Combine(folder, "tasks.txt")),
         Support.DialogTexts);
       main.Dispose();
+      // With the options flag the program also ends after the message.
+      MainThread.Main(new[] { "-o", Path.Combine(folder, "tasks.txt") });
     }
   }
 }

@@ -67,6 +67,71 @@ namespace AlmeDor.GroupTasks.Tests {
     }
 
     [Fact]
+    public void TasksOfAYearWithoutAFileMoveToANewFileOfTheirYear() {
+      string folder = Support.TempFolder();
+      int year = DateTime.Now.Year + 1;
+      TaskModel model = Support.TrayModel(folder);
+      // A year's file holding tasks of the next year, as an export into the folder writes it, read
+      // with the timetables of their kinds.
+      WeekTimeTask week = new WeekTimeTask();
+      week.DueTimes[DayOfWeek.Monday].Add(new DateTime(year, 1, 4, 9, 0, 0));
+      week.Time = new DateTime(year + 1, 1, 2, 9, 0, 0);
+      week.Description = "week";
+      MultiEventTask events = new MultiEventTask();
+      events.DueTimes[new DateTime(year + 1, 2, 1, 9, 0, 0)] = "next";
+      events.Time = new DateTime(year + 1, 1, 3, 9, 0, 0);
+      events.Description = "events";
+      model.Export(YearFile(folder, year), new Task[] { week, events });
+      model = Support.TrayModel(folder);
+      Assert.Equal("events week", Texts(model));
+      Assert.True(File.Exists(YearFile(folder, year + 1)));
+      Task read = model.View(ViewMode.All).Find(t => t is WeekTimeTask);
+      Assert.Equal(week.DueTimes[DayOfWeek.Monday], ((WeekTimeTask)read).DueTimes[DayOfWeek.Monday]);
+      read = model.View(ViewMode.All).Find(t => t is MultiEventTask);
+      Assert.Equal(events.DueTimes, ((MultiEventTask)read).DueTimes);
+
+      // Done on the last day of a year adds the next occurrence in a new file of the next year.
+      DailyTask daily = new DailyTask();
+      daily.Time = new DateTime(year + 2, 12, 31, 9, 0, 0);
+      daily.Description = "daily";
+      model.Add(daily);
+      daily.Done = true;
+      model.Flush();
+      Assert.Equal("daily daily+ events week", Texts(Support.TrayModel(folder)));
+    }
+
+    [Fact]
+    public void TaskAddedWithTheSameTimeAndTextTakesThePlaceOfTheFirst() {
+      TaskModel model = Support.TrayModel(Support.TempFolder());
+      DateTime time = DateTime.Now.Date.AddDays(2).AddHours(9);
+      NewTask(model, time, "twice");
+      Task second = NewTask(model, time, "twice");
+      Assert.Same(second, Assert.Single(model.View(ViewMode.All)));
+      Assert.True(second.Remove());
+    }
+
+    [Fact]
+    public void TaskRemovedAfterItsFileWasFreedIsRemovedFromTheFile() {
+      string folder = Support.TempFolder();
+      TaskModel model = Support.TrayModel(folder);
+      Task t = NewTask(model, DateTime.Now.Date.AddDays(2).AddHours(9), "freed");
+      ((TaskPool)model.Tasks).Free();
+      Assert.True(model.Remove(t));
+      model.Flush();
+      Assert.Equal("", Texts(Support.TrayModel(folder)));
+    }
+
+    [Fact]
+    public void KeysAreNeverEqualToNullOrToAnotherType() {
+      TaskKey key = new TaskKey();
+      Assert.False(key.Equals(null));
+      Assert.False(key.Equals("key"));
+      Assert.False(key == null);
+      Assert.True(null != key);
+      Assert.True(key == key.Clone());
+    }
+
+    [Fact]
     public void ChangesOfAnotherModelAreMergedFromTheFile() {
       string folder = Support.TempFolder();
       DateTime day = DateTime.Now.Date.AddDays(2);

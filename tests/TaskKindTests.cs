@@ -74,6 +74,10 @@ namespace AlmeDor.GroupTasks.Tests {
       Assert.Equal(new DateTime(Year + 1, 1, 15, 9, 0, 0), next.Time);
       Assert.IsType<MonthlyTask>(next);
       Assert.False(next.Done);
+      // Marking it done once more adds nothing, even after the next occurrence was changed.
+      Task first = InList(At(new DailyTask(), t));
+      Done(first).Description = "changed";
+      Assert.Null(Done(first));
 
       // Occurrences already past are skipped up to the first one still ahead.
       DateTime past = DateTime.Now.Date.AddDays(-5).AddHours(9);
@@ -113,6 +117,10 @@ namespace AlmeDor.GroupTasks.Tests {
         task.Text = text;
         Assert.Null(task.ParseError);
         Assert.Equal(4, task.DueTimes.Count);
+        // The table shown as text reads back as the same table.
+        EventTable shown = new EventTable();
+        shown.Parse(task.DueTimes.ToString());
+        Assert.Equal(task.DueTimes, shown);
         task.Description = "A";
         Task next = Done(InList(At(task, today.AddDays(-2))));
         Assert.Equal(today.AddDays(1), next.Time);
@@ -199,6 +207,20 @@ namespace AlmeDor.GroupTasks.Tests {
       Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.Visible && f.Text == "Due soon");
       model.Dispose();
       later.Dispose();
+    }
+
+    [Fact]
+    public void DisposedTrayModelRaisesNoAlert() {
+      TaskModel model = Support.TrayModel(Support.TempFolder());
+      bool alerted = false;
+      model.Alert += (sender, e) => alerted = true;
+      Task task = new Task();
+      model.Add(task);
+      // The change arms the alert timer; nothing is saved, so no file event arms it again.
+      task.Time = DateTime.Now.AddSeconds(1);
+      model.Dispose();
+      Thread.Sleep(2500);
+      Assert.False(alerted);
     }
   }
 }

@@ -65,6 +65,11 @@ namespace AlmeDor.GroupTasks {
     public override string ToString() {
       StringBuilder s = new StringBuilder();
       foreach(DateTime dt in Keys) {
+        // A blank line ends the previous entry, as Parse expects.
+        if(s.Length > 0) {
+          s.AppendLine();
+          s.AppendLine();
+        }
         s.AppendLine(dt.ToLongDateString() + " " + dt.ToShortTimeString());
         s.Append(this[dt]);
       }

@@ -150,9 +150,9 @@ namespace AlmeDor.GroupTasks {
     }
 
     private void helpClick(object sender, EventArgs e) {
-      // The help window is shown with the options form as its parent; the file lies beside the
-      // program.
-      Help.ShowHelp(optForm, System.IO.Path.Combine(Application.StartupPath, Resources.HelpFile));
+      // The help window is shown with the options form as its parent while that is open; the file
+      // lies beside the program.
+      Help.ShowHelp(optForm.IsDisposed ? null : optForm, System.IO.Path.Combine(Application.StartupPath, Resources.HelpFile));
     }
 
     private void optionsClick(object sender, EventArgs e) {
@@ -202,7 +202,7 @@ namespace AlmeDor.GroupTasks {
         AboutForm frm = new AboutForm();
         frm.Show();
       }
-      if(process.showOptions) {
+      if(process.showOptions && process.model.valid) {
         process.optForm.Show();
       }
       // With an invalid model no message loop runs, and the program goes straight to disposal.

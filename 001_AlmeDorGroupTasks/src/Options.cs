@@ -20,7 +20,6 @@ namespace AlmeDor.GroupTasks
         public Options(TaskModel model)
         {
             this.model = model;
-            Clipboard.SetText(RSA.ToXmlString(true));
             RSA.FromXmlString(Key);
             Path = Application.StartupPath;
         }

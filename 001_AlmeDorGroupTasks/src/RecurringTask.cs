@@ -24,15 +24,16 @@ public class RecurringTask: Task {
     return new RecurringTask();
   }
 
-  // When this task is done, we create a new one at the next due time.
+  // When this task becomes done, we create a new one at the next due time.
   // If we remove this task without having done it, we also create a new one.
   // The new one is added to this task's collection.
   //
   public override bool Done {
     get { return base.Done; }
     set {
+      bool wasDone = base.Done;
       base.Done = value;
-      if (value)
+      if (value && !wasDone)
         CreateNext();
     }
   }

@@ -188,8 +188,8 @@ public class Task: IComparable<Task>  {
   public void Notify() {
     current.modified = Now.Time;
 
-    if (container != null)
-      container.NotifyChange(current);
+    if (Container != null)
+      Container.NotifyChange(current);
   }
 
   /// <summary>

@@ -60,6 +60,7 @@ namespace AlmeDor.GroupTasks
                 if (file != null)
                 {
                     formatter = new BinaryFormatter();
+                    formatter.Binder = new TaskBinder();
                 }
             }
 
@@ -136,6 +137,33 @@ namespace AlmeDor.GroupTasks
                     return formatter.Deserialize(zipstream);
                 else
                     return formatter.Deserialize(file);
+            }
+        }
+
+        /// <summary>
+        /// Only allows the program's own types to be read from a task file, with the generic
+        /// collections, enums and values that they hold.
+        /// </summary>
+        private sealed class TaskBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !Allowed(type))
+                    throw new SerializationException(typeName);
+                return type;
+            }
+
+            private static bool Allowed(Type type)
+            {
+                if (type.IsArray)
+                    return Allowed(type.GetElementType());
+                foreach (Type argument in type.GetGenericArguments())
+                    if (!Allowed(argument))
+                        return false;
+                return type.Assembly == typeof(Task).Assembly || type.Assembly == typeof(object).Assembly
+                    && (type.IsEnum || type.IsPrimitive || type == typeof(string) || type == typeof(DateTime)
+                        || type.Namespace == "System.Collections.Generic");
             }
         }
 
@@ -451,8 +479,11 @@ namespace AlmeDor.GroupTasks
                 }
                 if (retry == SaveRetries)
                 {
+                    corrupt = true;
                     Model.Error(Resources.TasksSaveErr.Replace("##dir", Path.GetDirectoryName(filename)));
                 }
+                else
+                    corrupt = false;
             }
         }
 
@@ -484,10 +515,15 @@ namespace AlmeDor.GroupTasks
         /// </summary>
         public void Refresh()
         {
-            if (loaded)
-                Load();
-            else
-                LoadHeader();
+            // Under the file's lock, as a load on demand is, so that the list is not swapped between
+            // the test of loaded and the reload.
+            lock (this)
+            {
+                if (loaded)
+                    Load();
+                else
+                    LoadHeader();
+            }
         }
 
         /// <summary>
@@ -496,10 +532,14 @@ namespace AlmeDor.GroupTasks
         public void FileChanged(object sender, FileSystemEventArgs e)
         {
             Thread.Sleep(LoadWaitTime);
-            if (loaded)
-                Load();
-            else
-                LoadHeader();
+            // Under the file's lock, as Refresh does.
+            lock (this)
+            {
+                if (loaded)
+                    Load();
+                else
+                    LoadHeader();
+            }
             if (Model != null)
                 Model.FireTasksChanged(this, e);
         }
@@ -679,6 +719,7 @@ namespace AlmeDor.GroupTasks
         /// <seealso cref="TaskList.Remove(Task)"/>
         public bool Remove(Task t)
         {
+            FirstLoad();
             return tasks.Remove(t);
         }
 
@@ -688,6 +729,7 @@ namespace AlmeDor.GroupTasks
         /// <param name="match">die Prognosefunktion</param>
         public void RemoveAll(Predicate<Task> match)
         {
+            FirstLoad();
             tasks.RemoveAll(match);
         }
 
@@ -697,6 +739,7 @@ namespace AlmeDor.GroupTasks
         /// <param name="collection">die Sammlung</param>
         public void RemoveRange(ICollection<Task> collection)
         {
+            FirstLoad();
             tasks.RemoveRange(collection);
         }
 

@@ -47,6 +47,8 @@ public class TaskKey: IComparable<TaskKey>  {
   public int CompareTo(TaskKey key) {
     // The same instance compares equal without reading its fields.
     if ((object)this == (object)key) return 0;
+    // Any key follows null.
+    if ((object)key == null) return 1;
     // Ticks come first because they are the fastest-changing part; machine and user separate keys
     // made at the same moment on different PCs.
     int i = ticks.CompareTo(key.ticks);
@@ -60,8 +62,8 @@ public class TaskKey: IComparable<TaskKey>  {
   public override bool Equals(object obj) { return CompareTo(obj as TaskKey) == 0; }
   public override int GetHashCode() { return ticks; }
 
-  public static bool operator==(TaskKey a, TaskKey b) { return a.CompareTo(b) == 0; }
-  public static bool operator!=(TaskKey a, TaskKey b) { return a.CompareTo(b) != 0; }
+  public static bool operator==(TaskKey a, TaskKey b) { return (object)a == null ? (object)b == null : a.CompareTo(b) == 0; }
+  public static bool operator!=(TaskKey a, TaskKey b) { return !(a == b); }
   public static bool operator< (TaskKey a, TaskKey b) { return a.CompareTo(b) == -1; }
   public static bool operator> (TaskKey a, TaskKey b) { return a.CompareTo(b) == 1; }
   public static bool operator<=(TaskKey a, TaskKey b) { return a.CompareTo(b) <= 0; }

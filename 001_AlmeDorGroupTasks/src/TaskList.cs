@@ -232,7 +232,6 @@ namespace AlmeDor.GroupTasks
             tasks.Sort(InverseOrder);
             for (int i = 0; i < this.Count; i++)
             {
-                tasks[i].Container = this;
                 while ((i + 1) < this.Count && tasks[i].CompareTo(tasks[i + 1]) == 0)
                 {
                     if (tasks[i] is RecurringTask)
@@ -259,6 +258,8 @@ namespace AlmeDor.GroupTasks
                         tasks.RemoveAt(i);
                     }
                 }
+                // Set after the run is collapsed, as the survivor may have moved into slot i.
+                tasks[i].Container = this;
             }
 
             // Deleted tasks also get this list as their Container.

@@ -66,7 +66,7 @@ public class TaskModel: ITaskList, IDisposable {
     /// <summary>
     /// After this, Visible and Reset do nothing because Icon is null.
     /// </summary>
-    public void Dispose() { Icon.Visible = false; Icon = null; }
+    public void Dispose() { Icon.Visible = false; Icon.Dispose(); Icon = null; }
 
     public bool Visible {
       get { return Icon != null && Icon.Visible; }
@@ -175,6 +175,7 @@ public class TaskModel: ITaskList, IDisposable {
 
   public void Dispose() {
     if (Icon != null) Icon.Dispose();
+    if (timer != null) timer.Dispose();
   }
 
   public void Refresh() {

@@ -69,7 +69,7 @@ namespace AlmeDor.GroupTasks
 
             /// <summary>
             /// Räumt auf, d.h. es werden alle <see cref="Task"/>n die in eine andere <see cref="TaskFile"/>
-            /// gehören dorthin verschoben.
+            /// gehören dorthin verschoben und dort gespeichert.
             /// </summary>
             public void Cleanup()
             {
@@ -79,6 +79,7 @@ namespace AlmeDor.GroupTasks
                     Task t = First;
                     Remove(t);
                     Container.Add(t);
+                    t.Flush();
                 }
                 while (Last != null && End.Year > Year)
                 {
@@ -86,6 +87,7 @@ namespace AlmeDor.GroupTasks
                     Task t = Last;
                     Remove(t);
                     Container.Add(t);
+                    t.Flush();
                 }
             }
 
@@ -117,7 +119,7 @@ namespace AlmeDor.GroupTasks
         {
             this.container = container;
             Reset(path);
-            DailyRefresh = new Timer(new TimerCallback(Refresh), null, Time.OneDay, Time.Infinite);
+            DailyRefresh = new Timer(new TimerCallback(Refresh), null, Time.OneDay, Time.OneDay);
         }
 
         /// <summary>
@@ -249,7 +251,8 @@ namespace AlmeDor.GroupTasks
                 {
                     file.Refresh();
                 }
-                foreach (File file in files.Values)
+                // Cleanup may add the file of a new year, so a copy of the files is walked.
+                foreach (File file in new List<File>(files.Values))
                 {
                     file.Cleanup();
                 }
@@ -305,7 +308,8 @@ namespace AlmeDor.GroupTasks
         /// </summary>
         public void Flush()
         {
-            foreach (int year in files.Keys)
+            // Years is a copy, as a file's Cleanup may add the file of a new year.
+            foreach (int year in Years)
             {
                 files[year].Flush();
             }
@@ -320,12 +324,13 @@ namespace AlmeDor.GroupTasks
             {
                 string bakpath = System.IO.Path.Combine(path, Resources.BackupFolder);
                 DirectoryInfo bakinfo = new DirectoryInfo(bakpath);
-                if (bakinfo.Exists == false)
+                bool created = bakinfo.Exists == false;
+                if (created)
                 {
                     Directory.CreateDirectory(bakpath);
                     bakinfo = new DirectoryInfo(bakpath);
                 }
-                if (DateTime.Now - bakinfo.LastWriteTime > new TimeSpan(1, 0, 0, 0))
+                if (created || DateTime.Now - bakinfo.LastWriteTime > new TimeSpan(1, 0, 0, 0))
                 {
                     DirectoryInfo info = new DirectoryInfo(path);
                     FileInfo[] infos = info.GetFiles("*" + Resources.FileNameExtension);
@@ -352,7 +357,8 @@ namespace AlmeDor.GroupTasks
         /// </summary>
         public void Free()
         {
-            foreach (int year in files.Keys)
+            // Years is a copy, as a file's Cleanup may add the file of a new year.
+            foreach (int year in Years)
             {
                 files[year].Free();
             }

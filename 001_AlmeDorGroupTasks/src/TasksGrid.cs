@@ -294,7 +294,7 @@ namespace AlmeDor.GroupTasks
         /// </summary>
         public bool OpenHTML()
         {
-            string tempFileName = System.IO.Path.GetTempFileName() + ".html";
+            string tempFileName = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + ".html";
             bool success = this.SaveAsHTML(tempFileName);
             if (success)
             {
