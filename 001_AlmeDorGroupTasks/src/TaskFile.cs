@@ -515,8 +515,8 @@ namespace AlmeDor.GroupTasks
         /// </summary>
         public void Refresh()
         {
-            // Under the file's lock, as a load on demand is, so that the list is not swapped between
-            // the test of loaded and the reload.
+            // Under the file's lock, as a load on demand is, so that a reload on a file-watcher or timer
+            // thread does not swap or clear the list between the test of loaded and the reload.
             lock (this)
             {
                 if (loaded)
@@ -532,14 +532,7 @@ namespace AlmeDor.GroupTasks
         public void FileChanged(object sender, FileSystemEventArgs e)
         {
             Thread.Sleep(LoadWaitTime);
-            // Under the file's lock, as Refresh does.
-            lock (this)
-            {
-                if (loaded)
-                    Load();
-                else
-                    LoadHeader();
-            }
+            Refresh();
             if (Model != null)
                 Model.FireTasksChanged(this, e);
         }
