@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.ComponentModel;
-using System.Resources;
 using System.Threading;
 using System.Globalization;
 
@@ -51,7 +50,7 @@ namespace AlmeDor.GroupTasks {
       }
       if(hasArgs && args[0].Contains("c")) {
         MessageBox.Show(Resources.RegCode + " " +
-          AlmeDor.RegistrationTools.Registration.Generate());
+          Registration.Generate());
       }
       showOptions = hasArgs && args[0].Contains("o");
       // A file is given either as a lone non-flag argument or after the flag argument, and the
@@ -61,7 +60,6 @@ namespace AlmeDor.GroupTasks {
       // Is the program running in a registered state or still in the valid trial period?
       timeover = !Registration.IsRegistered() && Registration.DaysLeft() <= 0;
       // define the menu for the tray icon
-      ResourceManager resources = new ResourceManager(typeof(MainThread));
       menu = new ContextMenu();
       tasksItem = new MenuItem();
       help = new MenuItem();

@@ -463,9 +463,9 @@ namespace AlmeDor.GroupTasks
                             Header.Flush();
                             using (Stream f = new Stream(filename, Stream.Mode.Write))
                             {
-                                f.Serialize((FileHeader)Header);
+                                f.Serialize(Header);
                                 f.Zip = true;
-                                f.Serialize((TaskList)tasks);
+                                f.Serialize(tasks);
                             }
                             Dirty = false;
                         }

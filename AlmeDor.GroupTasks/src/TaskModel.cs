@@ -303,7 +303,7 @@ public class TaskModel: ITaskList, IDisposable {
   public void Restore(Task t) { tasks.Restore(t); }
 
   public IEnumerator<Task> GetEnumerator() {
-    return ((IEnumerable<Task>)View(ViewMode.All)).GetEnumerator();
+    return View(ViewMode.All).GetEnumerator();
   }
 
   IEnumerator IEnumerable.GetEnumerator() {

@@ -342,7 +342,7 @@ namespace AlmeDor.GroupTasks
             }
             catch (Exception ex)
             {
-                Model.Error(Properties.Resources.BackupError + " " + ex.Message);
+                Model.Error(Resources.BackupError + " " + ex.Message);
             }
         }
 
