@@ -330,7 +330,7 @@ namespace AlmeDor.GroupTasks
                     Directory.CreateDirectory(bakpath);
                     bakinfo = new DirectoryInfo(bakpath);
                 }
-                if (created || DateTime.Now - bakinfo.LastWriteTime > new TimeSpan(1, 0, 0, 0))
+                if (created || DateTime.Now - bakinfo.LastWriteTime > Time.OneDay)
                 {
                     DirectoryInfo info = new DirectoryInfo(path);
                     FileInfo[] infos = info.GetFiles("*" + Resources.FileNameExtension);
