@@ -138,19 +138,19 @@ public class WeekTimeTask: TextTask {
     // With no times at all it adds one day. From Tuesday 10:00 with Tuesday times 9:00 and 14:00
     // it gives Tuesday 14:00; from 14:00 with only Thursday 8:00 left it gives Thursday 8:00.
     int d = (int)this.Time.DayOfWeek;
-    List<DateTime> idx = DueTimes[(DayOfWeek)d];
+    List<DateTime> times = DueTimes[this.Time.DayOfWeek];
     int i = 0;
-    while (i < idx.Count) {
-      if (Time.TimeOfDay < idx[i].TimeOfDay)
-        return GroupTasks.Time.DateTime(this.Time, idx[i]);
+    while (i < times.Count) {
+      if (Time.TimeOfDay < times[i].TimeOfDay)
+        return GroupTasks.Time.DateTime(this.Time, times[i]);
       ++i;
     }
 
     i = 1;
     while (i < 8) {
-      idx = DueTimes[(DayOfWeek)((d + i) % 7)];
-      if (idx.Count > 0)
-        return GroupTasks.Time.DateTime(this.Time.AddDays(i), idx[0]);
+      times = DueTimes[(DayOfWeek)((d + i) % 7)];
+      if (times.Count > 0)
+        return GroupTasks.Time.DateTime(this.Time.AddDays(i), times[0]);
       ++i;
     }
     return this.Time.AddDays(1d);
