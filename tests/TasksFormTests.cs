@@ -1,7 +1,8 @@
 /*
- * Tests of the task window and its exports: a new task from the menu saved in its year file, an
- * exported task file imported on another folder, an Excel export read back, a task ticked after an
- * export, and the view menu.
+ * Tests of the task window and its exports: a new task from the menu saved in its year file, a new
+ * task of another kind saved in file mode and not kept when cancelled, an exported task file
+ * imported on another folder, an Excel export read back, a task ticked after an export, and the
+ * view menu.
  */
 using System;
 using System.Collections.Generic;
@@ -66,6 +67,26 @@ namespace AlmeDor.GroupTasks.Tests {
       Assert.Equal("new task", saved.Description);
       Assert.Equal(day, saved.Time.Date);
       f.Dispose();
+    }
+
+    [Fact]
+    public void NewTaskTakesTheChosenKindOnlyWhenSaved() {
+      int daily = Task.Types.FindIndex(t => t is DailyTask);
+      // In file mode it is saved in the file as a task of that kind.
+      string file = Path.Combine(Support.TempFolder(), "tasks" + Resources.FileNameExtension);
+      TaskForm saved = new TaskForm(new TaskModel(file), new Task());
+      Support.Field<ComboBox>(saved, "periodicity").SelectedIndex = daily;
+      Support.Call(saved, "save_Click", null, EventArgs.Empty);
+      Assert.IsType<DailyTask>(Assert.Single(new TaskModel(file).View(ViewMode.All)));
+      saved.Dispose();
+      // In tray mode a cancelled one is not kept.
+      TaskModel model = Support.TrayModel(Support.TempFolder());
+      TaskForm cancelled = new TaskForm(model, new Task());
+      Support.Field<ComboBox>(cancelled, "periodicity").SelectedIndex = daily;
+      Support.Call(cancelled, "cancel_Click", null, EventArgs.Empty);
+      Assert.Empty(model.View(ViewMode.All));
+      cancelled.Dispose();
+      model.Dispose();
     }
 
     [Fact]

@@ -2,7 +2,7 @@
  * Edits one task in a dialog: Reset copies the task into the controls, and Apply writes them back,
  * adds the task to the model if it was new and flushes it. Choosing another entry in the
  * periodicity list swaps the task for a new instance of that type with the fields copied over, and
- * keeps the model pointing at the replacement.
+ * keeps the model, if it holds the task, pointing at the replacement.
  */
 using System;
 using System.ComponentModel;
@@ -80,7 +80,10 @@ namespace AlmeDor.GroupTasks {
       // When the same type is chosen again, the new instance is discarded and both the task and
       // its options form are kept.
       if(newTask.GetType() != task.GetType()) {
-        model.Replace(task, newTask);
+        // A new task is not in the model yet, so only the form takes the replacement.
+        if(!this.newTask) {
+          model.Replace(task, newTask);
+        }
         task = newTask;
         optionsForm = task.GetEditForm();
       }
