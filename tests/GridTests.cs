@@ -1,11 +1,12 @@
 /*
  * Tests of the task grid on a tray model as the task window uses it: one row per visible task
- * under the recurring and private filters, a due time typed into its cell, the done check box, and
- * the grid saved as HTML with its images.
+ * under the recurring and private filters, a due time typed into its cell, the edit link's task form
+ * changing the task's kind, the done check box, and the grid saved as HTML with its images.
  */
 using System;
 using System.Globalization;
 using System.IO;
+using System.Windows.Forms;
 using AlmeDor.GroupTasks.Properties;
 using Xunit;
 
@@ -81,6 +82,36 @@ namespace AlmeDor.GroupTasks.Tests {
       Assert.Equal(time, task.Time);
       grid.Dispose();
       model.Dispose();
+    }
+
+    [Fact]
+    public void EditLinkOpensTheTaskFormThatChangesTheTaskKindInPlace() {
+      string folder = Support.TempFolder();
+      TaskModel model = Support.TrayModel(folder);
+      Task task = Add(model, new DailyTask(), "daily to plain", DateTime.Now.AddHours(1));
+      task.Flush();
+      TaskModel other = Support.TrayModel(folder);
+      TasksGrid grid = new TasksGrid(model);
+      grid.Reset();
+      grid.ClickCell(1, 0);
+      TaskForm form = null;
+      foreach(Form open in Application.OpenForms) {
+        form = open is TaskForm && ((TaskForm)open).task == task ? (TaskForm)open : form;
+      }
+      Support.Field<ComboBox>(form, "periodicity").SelectedIndex =
+        Task.Types.FindIndex(t => t.GetType() == typeof(Task));
+      Support.Call(form, "save_Click", null, EventArgs.Empty);
+      form.Dispose();
+      // Once, as a plain task and not deleted: after a reload of the saved file here and in another
+      // model on the folder, and in a new one.
+      ((TaskPool)model.Tasks).Refresh();
+      ((TaskPool)other.Tasks).Refresh();
+      foreach(TaskModel m in new[] { model, other, Support.TrayModel(folder) }) {
+        Assert.Equal(typeof(Task), Assert.Single(m.View(ViewMode.All)).GetType());
+        Assert.Empty(m.View(ViewMode.Deleted));
+        m.Dispose();
+      }
+      grid.Dispose();
     }
 
     [Fact]

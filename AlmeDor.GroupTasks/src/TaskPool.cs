@@ -578,10 +578,9 @@ namespace AlmeDor.GroupTasks
         /// <param name="b">die neue Task</param>
         public void Replace(Task a, Task b)
         {
-            b.Key = a.Key;
-            a.Current = b;
-            Remove(a);
-            Add(b);
+            // In a's place in its file, so that its key is not recorded as deleted.
+            if (files.ContainsKey(a.Time.Year))
+                files[a.Time.Year].Replace(a, b);
         }
 
         /// <summary>
